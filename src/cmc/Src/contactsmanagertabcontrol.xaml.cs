@@ -96,25 +96,22 @@ namespace Solredex.CC.ContactsManagerControl
                 try
                 {
 
-                    foreach (UIElement child in m_relationshipPanelControl.TreeView_Expander.Items)
+                    foreach (object child in m_relationshipPanelControl.TreeView_Expander.Items)
                     {
-                        if (child is TreeViewItem)
+                        if (child is CarteGroup)
                         {
-                            TreeViewItem item = child as TreeViewItem;
-                            if ((Int64?)item.Tag == accountData.GroupID)
+                            CarteGroup item = child as CarteGroup;
+                            if (item.GroupID == accountData.GroupID)
                             {
-                                foreach (FriedCarte fried in item.Items)
+                                foreach (AccountInfoModel fried in item.FriedList)
                                 {
-                                    UserInfoControl ui = fried.UserInfoControl as UserInfoControl;
-
-
-                                    if (DigitalConvert.ToString(ui.txt_USER_IDENTITY.Tag,"") == user_Identity)
+                                    if (fried.UserIdentity == user_Identity)
                                     {
-                                        ui.m_storyboard_BorderBrush.Begin();
+                                        //进来是闪烁两次
+                                        fried.SearchFlicker = true;
+                                        fried.SearchFlicker = false;
 
                                         item.IsExpanded = true;
-
-                                        item.Focus();
 
                                         find = true;
                                         break;
@@ -146,16 +143,16 @@ namespace Solredex.CC.ContactsManagerControl
         /// <summary>
         /// 设置TreeView树结构
         /// </summary>
-        public void SetTreeViewItem(Int64? groupID, ObservableCollection<FriedCarte> group_list)
+        public void SetTreeViewItem(Int64? groupID, ObservableCollection<AccountInfoModel> group_list)
         {
-            foreach (UIElement child in m_relationshipPanelControl.TreeView_Expander.Items)
+            foreach (object child in m_relationshipPanelControl.TreeView_Expander.Items)
             {
-                if (child is TreeViewItem)
+                if (child is CarteGroup)
                 {
-                    TreeViewItem item = child as TreeViewItem;
-                    if ((Int64?)item.Tag == groupID)
+                    CarteGroup item = child as CarteGroup;
+                    if (item.GroupID == groupID)
                     {
-                        item.ItemsSource = group_list;
+                        item.FriedList = group_list;
 
                         break;
                     }
@@ -168,7 +165,10 @@ namespace Solredex.CC.ContactsManagerControl
         /// </summary>
         public void ClearTreeViewItem()
         {
-            m_relationshipPanelControl.TreeView_Expander.Items.Clear();
+            lock (AppStaticData.GroupFriendList)
+            {
+                AppStaticData.GroupFriendList.Clear();
+            }
         }
 
         #endregion

@@ -219,7 +219,7 @@ namespace Solredex.CC.ContactsManagerControl
 
         private void UserInfoControl_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-
+            RelationshipPanelControl.FillGroupMenu(menuItem_MobileCard, this.m_GroupID, menuItem_Click);
         }
 
 
@@ -232,8 +232,14 @@ namespace Solredex.CC.ContactsManagerControl
         {
             MenuItem item = sender as MenuItem;
 
-            Int64? groupID = (Int64?)item.Tag;
+            MoveToGroup((Int64?)item.Tag);
+        }
 
+        /// <summary> 移动到分组：更新保存的名片，刷新原组和新组
+        /// 
+        /// </summary>
+        private bool MoveToGroup(Int64? groupID)
+        {
             Int64 userID = DigitalConvert.ToLong(txt_UserName.Tag, 0);
 
 
@@ -268,6 +274,7 @@ namespace Solredex.CC.ContactsManagerControl
                     this.Refresh(groupID);
 
                 }
+                return result == 0;
             }
 
         }
@@ -287,6 +294,11 @@ namespace Solredex.CC.ContactsManagerControl
         }
         public void OpenChat()
         {
+            //过滤点击自己头像情况
+            if (m_AccountID != AppStaticData.CurrentUserInfo.AccountID)
+            {
+                RelationshipPanelControl.OpenChat(this.DataContext as AccountInfoModel);
+            }
         }
 
 
@@ -314,6 +326,13 @@ namespace Solredex.CC.ContactsManagerControl
 
         private void menuItem_Add_Click(object sender, RoutedEventArgs e)
         {
+            if (MoveToGroup(null))
+            {
+                PromptAppWindow.WarningWindow warning = new PromptAppWindow.WarningWindow();
+                warning.Owner = Application.Current.MainWindow;
+                warning.SetWarningText("添加成功！");
+                warning.ShowDialog();
+            }
         }
 
         private void menuItem_Delete_Click(object sender, RoutedEventArgs e)
@@ -346,6 +365,10 @@ namespace Solredex.CC.ContactsManagerControl
         }
         private void localDelere(long userID)
         {
+            UserInfoDAL userDAL = new UserInfoDAL(Application.Current.Properties["DataBasePath"] + "\\info.db");
+            userDAL.Delete(userID);
+
+            this.Refresh(this.m_GroupID);
         }
 
         /// <summary> 黑名单功能
@@ -363,6 +386,25 @@ namespace Solredex.CC.ContactsManagerControl
 
         public void Refresh(long? group)
         {
+            UserInfoDAL userDAL = new UserInfoDAL(Application.Current.Properties["DataBasePath"] + "\\info.db");
+
+            lock (AppStaticData.GroupFriendList)
+            {
+                foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
+                {
+                    if (carteGroup.GroupID != group)
+                        continue;
+
+                    carteGroup.FriedList.Clear();
+                    foreach (CarteInfoModel carte in userDAL.GetList())
+                    {
+                        AccountInfoModel account = P2PHelper.RetrieveObject(carte.Carte) as AccountInfoModel;
+                        if (account.GroupID == group)
+                            carteGroup.FriedList.Add(account);
+                    }
+                    TreeViewInfoHelper.RefreshShowGroupName(carteGroup);
+                }
+            }
         }
         #endregion
 
@@ -385,7 +427,7 @@ namespace Solredex.CC.ContactsManagerControl
         {
             IsAvatarFlicker = true;
 
-            m_storyboard_FlickerAvatar.Begin();
+            m_storyboard_FlickerAvatar.Begin(this, true);
         }
         /// <summary>   停止闪烁
         /// 
@@ -394,7 +436,7 @@ namespace Solredex.CC.ContactsManagerControl
         {
             IsAvatarFlicker = false;
 
-            m_storyboard_FlickerAvatar.Stop();
+            m_storyboard_FlickerAvatar.Stop(this);
         }
 
         #endregion

@@ -22,6 +22,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Version = Solredex.CC.Protocols.Version;
+using AccountInfoModel = Solredex.CC.MainModel.AccountInfoModel;
 
 namespace Solredex.CC.ContactsManagerControl
 {
@@ -507,9 +508,9 @@ namespace Solredex.CC.ContactsManagerControl
                 }
                 TreeViewItem item = sender as TreeViewItem;
                 int? groupID = (int?)item.Tag;
-                foreach (FriedCarte friend in item.Items)
+                foreach (AccountInfoModel friend in item.Items)
                 {
-                    KeyValuePair<string, IMRequest> keyValue = AppStaticData.UnreadMessageList.Find(m => m.Key == friend.UserAccount);
+                    KeyValuePair<string, IMRequest> keyValue = AppStaticData.UnreadMessageList.Find(m => m.Key == friend.UserIdentity);
                     if (keyValue.Value != null)
                     {
                         Storyboard storyboard = (Storyboard)item.FindResource("storyboard_TreeItemFlicker");
@@ -528,7 +529,16 @@ namespace Solredex.CC.ContactsManagerControl
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-
+                lock (AppStaticData.GroupFriendList)
+                {
+                    foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
+                    {
+                        foreach (AccountInfoModel friend in carteGroup.FriedList)
+                        {
+                            friend.ActiveState = ActiveStates.OffLine;
+                        }
+                    }
+                }
             }
             ), null);
         }
@@ -548,7 +558,7 @@ namespace Solredex.CC.ContactsManagerControl
         /// <summary>
         /// 打开聊天
         /// </summary>
-        private void OpenChat(AccountInfoModel accountInfoModel)
+        internal static void OpenChat(AccountInfoModel accountInfoModel)
         {
             try
             {
@@ -702,24 +712,7 @@ namespace Solredex.CC.ContactsManagerControl
                             //好友显示"分组"项
                             else
                             {
-                                menuItem_MobileCard.Items.Clear();
-                                foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
-                                {
-                                    if (carteGroup.GroupID == selectAccountInfoModel.GroupID)
-                                    {
-                                        continue;
-                                    }
-
-                                    if (carteGroup.GroupID !=null && carteGroup.GroupID <= 0)
-                                    {
-                                        continue;
-                                    }
-                                    MenuItem menu = new MenuItem();
-                                    menu.Header = carteGroup.GroupName;
-                                    menu.Tag = carteGroup.GroupID;
-                                    menu.Click += new RoutedEventHandler(menuItem_Click);
-                                    menuItem_MobileCard.Items.Add(menu);
-                                }
+                                FillGroupMenu(menuItem_MobileCard, selectAccountInfoModel.GroupID, menuItem_Click);
                                 if (menuItem_MobileCard.Items.Count > 0)
                                 {
                                     menuItem_MobileCard.Visibility = Visibility.Visible;
@@ -736,6 +729,31 @@ namespace Solredex.CC.ContactsManagerControl
             catch (Exception ex)
             {
 
+            }
+        }
+
+        /// <summary>
+        /// "移动到分组"子菜单：好友可在的其他组
+        /// </summary>
+        internal static void FillGroupMenu(MenuItem menuItem_MobileCard, long? groupID, RoutedEventHandler menuItem_Click)
+        {
+            menuItem_MobileCard.Items.Clear();
+            foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
+            {
+                if (carteGroup.GroupID == groupID)
+                {
+                    continue;
+                }
+
+                if (carteGroup.GroupID !=null && carteGroup.GroupID <= 0)
+                {
+                    continue;
+                }
+                MenuItem menu = new MenuItem();
+                menu.Header = carteGroup.GroupName;
+                menu.Tag = carteGroup.GroupID;
+                menu.Click += new RoutedEventHandler(menuItem_Click);
+                menuItem_MobileCard.Items.Add(menu);
             }
         }
 
