@@ -381,6 +381,7 @@ namespace Solredex.CC.ContactsManagerControl
                         crateGroup.FriedList.Add(accountInfoModel);
 
                         //刷新组名
+                        TreeViewInfoHelper.RefreshShowGroupName(currentGroup);
                         TreeViewInfoHelper.RefreshShowGroupName(AppStaticData.GroupFriendList[0]);
                     }
                     WarningWindow warning = new WarningWindow();
@@ -771,6 +772,7 @@ namespace Solredex.CC.ContactsManagerControl
             menuItem_Add.Visibility = Visibility.Collapsed;
             menuItem_Delete.Visibility = Visibility.Collapsed;
             menuItem_UserInfo.Visibility = Visibility.Collapsed;
+            TreeViewItem_PreviewMouseRightButtonDown(sender, e);
         }
         /// <summary>
         /// 再次点击选中原先右键项
