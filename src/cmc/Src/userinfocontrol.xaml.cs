@@ -72,8 +72,12 @@ namespace Solredex.CC.ContactsManagerControl
 
             this.ContextMenu = cmenu_UserMenu;
 
-            threadingTimer = new Timer(new TimerCallback(dispatcherTimer_Tick), null, 0, 3600000);
-            threadingTimer2 = new Timer(new TimerCallback(dispatcherTimer_Tick2), null, 0, 8000);
+            threadingTimer = new Timer(new TimerCallback(dispatcherTimer_Tick), null, Timeout.Infinite, 3600000);
+            threadingTimer2 = new Timer(new TimerCallback(dispatcherTimer_Tick2), null, Timeout.Infinite, 8000);
+
+            //显示时开始同步，移出界面时停止
+            this.Loaded += delegate { threadingTimer.Change(0, 3600000); threadingTimer2.Change(0, 8000); };
+            this.Unloaded += delegate { threadingTimer.Change(Timeout.Infinite, Timeout.Infinite); threadingTimer2.Change(Timeout.Infinite, Timeout.Infinite); };
         }
 
         /// <summary> 每小时使用Web服务同步一次数据
@@ -86,8 +90,6 @@ namespace Solredex.CC.ContactsManagerControl
             if (AppStaticData.CurrentUserInfo.ActiveState == ActiveStates.OffLine)
                 return;
 
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-            {
                 try
                 {
                     AccountService user = new AccountService();
@@ -106,13 +108,12 @@ namespace Solredex.CC.ContactsManagerControl
                         UserInfoDAL userDAL = new UserInfoDAL(Application.Current.Properties["DataBasePath"] + "\\info.db");
                         userDAL.Create(new CarteInfoModel() { CarteID = (int)userInfo.AccountID.Value, Carte = P2PHelper.GetBinaryFormatData(userInfo) });
 
-                        this.DataContext = userInfo;
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() => this.DataContext = userInfo));
                     }
 
                 }
                 catch (Exception)
                 { }
-            }));
 
         }
 
