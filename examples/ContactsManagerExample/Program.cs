@@ -42,7 +42,7 @@ namespace Solredex.CC.ContactsManagerExample
                 AccountInfoModel account = (AccountInfoModel)Generic.copyObject2Vo(
                     service.GetAccountInfoByID(AppStaticData.CurrentUserInfo.AccountID.Value, args[3], long.Parse(friend[0])), new AccountInfoModel());
                 account.GroupID = friend.Length > 1 ? long.Parse(friend[1]) : (long?)null;
-                AppStaticData.GroupFriendList.First(m => m.GroupID == account.GroupID).FriedList.Add(account);
+                AppStaticData.GroupFriendList.First(m => m.GroupID == account.GroupID).FriendList.Add(account);
             }
             foreach (CarteGroup group in AppStaticData.GroupFriendList)
             {

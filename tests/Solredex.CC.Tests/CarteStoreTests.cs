@@ -52,8 +52,8 @@ namespace Solredex.CC.Tests
         public void ShowName_IsGroupNameWithFriendCount()
         {
             CarteGroup group = new CarteGroup() { GroupName = "我的好友" };
-            group.FriedList.Add(new AccountInfoModel());
-            group.FriedList.Add(new AccountInfoModel());
+            group.FriendList.Add(new AccountInfoModel());
+            group.FriendList.Add(new AccountInfoModel());
             TreeViewInfoHelper.RefreshShowGroupName(group);
 
             Assert.Equal("我的好友 (2)", group.ShowName);

@@ -42,11 +42,11 @@ namespace Solredex.CC.ContactsManagerControl
                 lock (AppStaticData.GroupFriendList)
                 {
 
-                    foreach (CarteGroup friedGroup in AppStaticData.GroupFriendList)
+                    foreach (CarteGroup friendGroup in AppStaticData.GroupFriendList)
                     {
-                        ObservableCollection<AccountInfoModel> friedList = friedGroup.FriedList;
+                        ObservableCollection<AccountInfoModel> friendList = friendGroup.FriendList;
 
-                        accountData = friedList.FirstOrDefault(m => m.UserIdentity == user_Identity);
+                        accountData = friendList.FirstOrDefault(m => m.UserIdentity == user_Identity);
 
                         if (accountData != null)
                         {
@@ -54,7 +54,7 @@ namespace Solredex.CC.ContactsManagerControl
                             accountData.SearchFlicker = true;
                             accountData.SearchFlicker = false;
 
-                            friedGroup.IsExpanded = true;
+                            friendGroup.IsExpanded = true;
                             break;
                         }
                     }
@@ -78,12 +78,12 @@ namespace Solredex.CC.ContactsManagerControl
             AccountInfoModel accountData = null;
             lock (AppStaticData.GroupFriendList)
             {
-                foreach (CarteGroup friedGroup in AppStaticData.GroupFriendList)
+                foreach (CarteGroup friendGroup in AppStaticData.GroupFriendList)
                 {
 
-                    ObservableCollection<AccountInfoModel> friedList = friedGroup.FriedList;
+                    ObservableCollection<AccountInfoModel> friendList = friendGroup.FriendList;
 
-                    accountData = friedList.FirstOrDefault(m => m.UserIdentity == user_Identity);
+                    accountData = friendList.FirstOrDefault(m => m.UserIdentity == user_Identity);
 
                     if (accountData != null)
                         break;
@@ -103,13 +103,13 @@ namespace Solredex.CC.ContactsManagerControl
                             CarteGroup item = child as CarteGroup;
                             if (item.GroupID == accountData.GroupID)
                             {
-                                foreach (AccountInfoModel fried in item.FriedList)
+                                foreach (AccountInfoModel friend in item.FriendList)
                                 {
-                                    if (fried.UserIdentity == user_Identity)
+                                    if (friend.UserIdentity == user_Identity)
                                     {
                                         //进来是闪烁两次
-                                        fried.SearchFlicker = true;
-                                        fried.SearchFlicker = false;
+                                        friend.SearchFlicker = true;
+                                        friend.SearchFlicker = false;
 
                                         item.IsExpanded = true;
 
@@ -152,7 +152,7 @@ namespace Solredex.CC.ContactsManagerControl
                     CarteGroup item = child as CarteGroup;
                     if (item.GroupID == groupID)
                     {
-                        item.FriedList = group_list;
+                        item.FriendList = group_list;
 
                         break;
                     }

@@ -82,7 +82,7 @@ namespace Solredex.CC.ContactsManagerControl
         {
             if (m_CurrExpander != null)
             {
-                CreatGroup();
+                CreateGroup();
             }
         }
 
@@ -90,15 +90,15 @@ namespace Solredex.CC.ContactsManagerControl
         {
             if (m_CurrExpander != null)
             {
-                CreatGroup();
+                CreateGroup();
             }
         }
 
-        private bool IsNumberic(string oText)
+        private bool IsNumeric(string oText)
         {
             try
             {
-                int var = Convert.ToInt32(oText);
+                Convert.ToInt32(oText);
                 return true;
             }
             catch
@@ -107,7 +107,7 @@ namespace Solredex.CC.ContactsManagerControl
             }
         }
 
-        private void CreatGroup()
+        private void CreateGroup()
         {
             try
             {
@@ -281,7 +281,7 @@ namespace Solredex.CC.ContactsManagerControl
                         if (carteGroup.GroupID == tagID)
                         {
                             //组里有多个时不可删除
-                            if (carteGroup.FriedList.Count > 0)
+                            if (carteGroup.FriendList.Count > 0)
                             {
                                 WarningWindow warning = new WarningWindow();
                                 warning.SetWarningText("该组存在用户无法删除！");
@@ -365,20 +365,20 @@ namespace Solredex.CC.ContactsManagerControl
                     return;
                 }
 
-                AccountService accoutService = new AccountService();
+                AccountService accountService = new AccountService();
                 //添加好友
-                if (accoutService.MoveAccountToGroup(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, accountInfoModel.AccountID.Value, null) == 0)
+                if (accountService.MoveAccountToGroup(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, accountInfoModel.AccountID.Value, null) == 0)
                 {
                     lock (AppStaticData.GroupFriendList)
                     {
                         //当前好友
                         CarteGroup currentGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
-                        currentGroup.FriedList.Remove(accountInfoModel);
+                        currentGroup.FriendList.Remove(accountInfoModel);
 
                         //添加好友
-                        CarteGroup crateGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == null).FirstOrDefault();
+                        CarteGroup carteGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == null).FirstOrDefault();
                         accountInfoModel.GroupID = null;
-                        crateGroup.FriedList.Add(accountInfoModel);
+                        carteGroup.FriendList.Add(accountInfoModel);
 
                         //刷新组名
                         TreeViewInfoHelper.RefreshShowGroupName(currentGroup);
@@ -420,13 +420,13 @@ namespace Solredex.CC.ContactsManagerControl
                         {
                             if (accountService.MoveAccountToGroup(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, accountInfoModel.AccountID.Value, AppStaticData.GroupID_Stranger) == 0)
                             {
-                                CarteGroup friendCrateGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
-                                CarteGroup strangerCrateGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == AppStaticData.GroupID_Stranger).FirstOrDefault();
+                                CarteGroup friendCarteGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
+                                CarteGroup strangerCarteGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == AppStaticData.GroupID_Stranger).FirstOrDefault();
                                 accountInfoModel.GroupID = AppStaticData.GroupID_Stranger;
-                                strangerCrateGroup.FriedList.Add(accountInfoModel);
-                                friendCrateGroup.FriedList.Remove(accountInfoModel);
-                                TreeViewInfoHelper.RefreshShowGroupName(friendCrateGroup);
-                                TreeViewInfoHelper.RefreshShowGroupName(strangerCrateGroup);
+                                strangerCarteGroup.FriendList.Add(accountInfoModel);
+                                friendCarteGroup.FriendList.Remove(accountInfoModel);
+                                TreeViewInfoHelper.RefreshShowGroupName(friendCarteGroup);
+                                TreeViewInfoHelper.RefreshShowGroupName(strangerCarteGroup);
                             }
                         }
                         else//陌生人，则删除
@@ -439,9 +439,9 @@ namespace Solredex.CC.ContactsManagerControl
                             int result = accountService.DeleteFriend(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, accountInfoModel.AccountID.Value);
                             if (result == 0)
                             {
-                                CarteGroup crateGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
-                                crateGroup.FriedList.Remove(accountInfoModel);
-                                TreeViewInfoHelper.RefreshShowGroupName(crateGroup);
+                                CarteGroup carteGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
+                                carteGroup.FriendList.Remove(accountInfoModel);
+                                TreeViewInfoHelper.RefreshShowGroupName(carteGroup);
                             }
                         }
                     }
@@ -455,7 +455,7 @@ namespace Solredex.CC.ContactsManagerControl
         /// <summary>
         /// 移动到分组
         /// </summary>
-        private void menuItem_Click(object sender, RoutedEventArgs e)
+        private void menuItem_MoveToGroup_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -468,12 +468,12 @@ namespace Solredex.CC.ContactsManagerControl
                     if (accountService.MoveAccountToGroup(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, TargetAccountID, newGroupID) == 0)
                     {
                         CarteGroup oldGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == accountInfoModel.GroupID).FirstOrDefault();
-                        if (oldGroup.FriedList.Remove(accountInfoModel))
+                        if (oldGroup.FriendList.Remove(accountInfoModel))
                         {
                             TreeViewInfoHelper.RefreshShowGroupName(oldGroup);
                             CarteGroup newGroup = AppStaticData.GroupFriendList.Where(m => m.GroupID == newGroupID).FirstOrDefault();
                             accountInfoModel.GroupID = newGroupID;
-                            newGroup.FriedList.Add(accountInfoModel);
+                            newGroup.FriendList.Add(accountInfoModel);
                             TreeViewInfoHelper.RefreshShowGroupName(newGroup);
                         }
                     }
@@ -534,7 +534,7 @@ namespace Solredex.CC.ContactsManagerControl
                 {
                     foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
                     {
-                        foreach (AccountInfoModel friend in carteGroup.FriedList)
+                        foreach (AccountInfoModel friend in carteGroup.FriendList)
                         {
                             friend.ActiveState = ActiveStates.OffLine;
                         }
@@ -563,8 +563,8 @@ namespace Solredex.CC.ContactsManagerControl
         {
             try
             {
-                CardLayerWindow carCardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
-                carCardLayerWindow.HideDelay();
+                CardLayerWindow cardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
+                cardLayerWindow.HideDelay();
                 lock (AppStaticData.UnreadMessageList)
                 {
                     if (accountInfoModel.ChatWindow == null)
@@ -606,25 +606,25 @@ namespace Solredex.CC.ContactsManagerControl
         /// <summary>
         /// 鼠标移入头像，显示名片
         /// </summary> 
-        private void Avator_MouseEnter(object sender, MouseEventArgs e)
+        private void Avatar_MouseEnter(object sender, MouseEventArgs e)
         {
             Grid contact = sender as Grid;
-            CardLayerWindow carCardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
-            carCardLayerWindow.ShowDelay();
-            carCardLayerWindow.SetUserInfo((byte[])contact.Tag);
+            CardLayerWindow cardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
+            cardLayerWindow.ShowDelay();
+            cardLayerWindow.SetUserInfo((byte[])contact.Tag);
             Point point = contact.TranslatePoint(new Point(0, 0), this);
             double a = Application.Current.MainWindow.Width;
-            carCardLayerWindow.Top = PointToScreen(point).Y - 145;
-            carCardLayerWindow.Left = Application.Current.MainWindow.Left - carCardLayerWindow.ActualWidth - 1;
+            cardLayerWindow.Top = PointToScreen(point).Y - 145;
+            cardLayerWindow.Left = Application.Current.MainWindow.Left - cardLayerWindow.ActualWidth - 1;
         }
 
         /// <summary>
         /// 鼠标移出头像，隐藏
         /// </summary>
-        private void Avator_MouseLeave(object sender, MouseEventArgs e)
+        private void Avatar_MouseLeave(object sender, MouseEventArgs e)
         {
-            CardLayerWindow carCardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
-            carCardLayerWindow.HideDelay();
+            CardLayerWindow cardLayerWindow = Application.Current.Properties["CardLayerWindow"] as CardLayerWindow;
+            cardLayerWindow.HideDelay();
         }
 
         /// <summary>
@@ -713,10 +713,10 @@ namespace Solredex.CC.ContactsManagerControl
                             //好友显示"分组"项
                             else
                             {
-                                FillGroupMenu(menuItem_MobileCard, selectAccountInfoModel.GroupID, menuItem_Click);
-                                if (menuItem_MobileCard.Items.Count > 0)
+                                FillGroupMenu(menuItem_MoveToGroup, selectAccountInfoModel.GroupID, menuItem_MoveToGroup_Click);
+                                if (menuItem_MoveToGroup.Items.Count > 0)
                                 {
-                                    menuItem_MobileCard.Visibility = Visibility.Visible;
+                                    menuItem_MoveToGroup.Visibility = Visibility.Visible;
                                 }
                             }
                         }
@@ -736,9 +736,9 @@ namespace Solredex.CC.ContactsManagerControl
         /// <summary>
         /// "移动到分组"子菜单：好友可在的其他组
         /// </summary>
-        internal static void FillGroupMenu(MenuItem menuItem_MobileCard, long? groupID, RoutedEventHandler menuItem_Click)
+        internal static void FillGroupMenu(MenuItem menuItem_MoveToGroup, long? groupID, RoutedEventHandler menuItem_MoveToGroup_Click)
         {
-            menuItem_MobileCard.Items.Clear();
+            menuItem_MoveToGroup.Items.Clear();
             foreach (CarteGroup carteGroup in AppStaticData.GroupFriendList)
             {
                 if (carteGroup.GroupID == groupID)
@@ -753,8 +753,8 @@ namespace Solredex.CC.ContactsManagerControl
                 MenuItem menu = new MenuItem();
                 menu.Header = carteGroup.GroupName;
                 menu.Tag = carteGroup.GroupID;
-                menu.Click += new RoutedEventHandler(menuItem_Click);
-                menuItem_MobileCard.Items.Add(menu);
+                menu.Click += new RoutedEventHandler(menuItem_MoveToGroup_Click);
+                menuItem_MoveToGroup.Items.Add(menu);
             }
         }
 
@@ -768,7 +768,7 @@ namespace Solredex.CC.ContactsManagerControl
             DeleteGroups.Visibility = Visibility.Collapsed;
             menuItem_OpenChat.Visibility = Visibility.Collapsed;
             menuItem_DetailedCard.Visibility = Visibility.Collapsed;
-            menuItem_MobileCard.Visibility = Visibility.Collapsed;
+            menuItem_MoveToGroup.Visibility = Visibility.Collapsed;
             menuItem_Add.Visibility = Visibility.Collapsed;
             menuItem_Delete.Visibility = Visibility.Collapsed;
             menuItem_UserInfo.Visibility = Visibility.Collapsed;

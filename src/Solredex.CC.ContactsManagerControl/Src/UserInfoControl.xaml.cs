@@ -52,8 +52,8 @@ namespace Solredex.CC.ContactsManagerControl
         #endregion Timer
         public long? m_GroupID = null;
 
-        Timer threadingTimer;
-        Timer threadingTimer2;
+        Timer syncTimer;
+        Timer activeStateTimer;
 
         public UserInfoControl(Int64 AccountID,Int64? groupID)
         {
@@ -72,19 +72,19 @@ namespace Solredex.CC.ContactsManagerControl
 
             this.ContextMenu = cmenu_UserMenu;
 
-            threadingTimer = new Timer(new TimerCallback(dispatcherTimer_Tick), null, Timeout.Infinite, 3600000);
-            threadingTimer2 = new Timer(new TimerCallback(dispatcherTimer_Tick2), null, Timeout.Infinite, 8000);
+            syncTimer = new Timer(new TimerCallback(syncTimer_Tick), null, Timeout.Infinite, 3600000);
+            activeStateTimer = new Timer(new TimerCallback(activeStateTimer_Tick), null, Timeout.Infinite, 8000);
 
             //显示时开始同步，移出界面时停止
-            this.Loaded += delegate { threadingTimer.Change(0, 3600000); threadingTimer2.Change(0, 8000); };
-            this.Unloaded += delegate { threadingTimer.Change(Timeout.Infinite, Timeout.Infinite); threadingTimer2.Change(Timeout.Infinite, Timeout.Infinite); };
+            this.Loaded += delegate { syncTimer.Change(0, 3600000); activeStateTimer.Change(0, 8000); };
+            this.Unloaded += delegate { syncTimer.Change(Timeout.Infinite, Timeout.Infinite); activeStateTimer.Change(Timeout.Infinite, Timeout.Infinite); };
         }
 
         /// <summary> 每小时使用Web服务同步一次数据
         /// 
         /// </summary>
         /// <param name="sender"></param>
-        private void dispatcherTimer_Tick(object sender)
+        private void syncTimer_Tick(object sender)
         {
 
             if (AppStaticData.CurrentUserInfo.ActiveState == ActiveStates.OffLine)
@@ -92,8 +92,8 @@ namespace Solredex.CC.ContactsManagerControl
 
                 try
                 {
-                    AccountService user = new AccountService();
-                    AppStaticHelper.WebServices.AccountInfoModel tempUserInfo = user.GetAccountInfoByID(
+                    AccountService service = new AccountService();
+                    AppStaticHelper.WebServices.AccountInfoModel tempUserInfo = service.GetAccountInfoByID(
                         AppStaticData.CurrentUserInfo.AccountID.Value,
                         AppStaticData.CurrentUserInfo.Token,
                         this.m_AccountID);
@@ -123,7 +123,7 @@ namespace Solredex.CC.ContactsManagerControl
         /// 
         /// </summary>
         /// <param name="sender"></param>
-        private void dispatcherTimer_Tick2(object sender)
+        private void activeStateTimer_Tick(object sender)
         {
 
             lock (AppStaticData.CurrentUserInfo)
@@ -176,7 +176,7 @@ namespace Solredex.CC.ContactsManagerControl
             }
             else if (newValue == (int)ActiveStates.Hidden || newValue == (int)ActiveStates.OffLine)
             {
-                itemControl.Downline();
+                itemControl.OffLine();
             }
         }
         /// <summary> 用于更改/返回通过该依赖项属性保存的值
@@ -220,7 +220,7 @@ namespace Solredex.CC.ContactsManagerControl
 
         private void UserInfoControl_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            RelationshipPanelControl.FillGroupMenu(menuItem_MobileCard, this.m_GroupID, menuItem_Click);
+            RelationshipPanelControl.FillGroupMenu(menuItem_MoveToGroup, this.m_GroupID, menuItem_MoveToGroup_Click);
         }
 
 
@@ -229,7 +229,7 @@ namespace Solredex.CC.ContactsManagerControl
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void menuItem_Click(object sender, RoutedEventArgs e)
+        private void menuItem_MoveToGroup_Click(object sender, RoutedEventArgs e)
         {
             MenuItem item = sender as MenuItem;
 
@@ -347,7 +347,7 @@ namespace Solredex.CC.ContactsManagerControl
 
                 if (m_GroupID < 0)
                 {
-                    localDelere(userID);
+                    LocalDelete(userID);
                     return;
                 }
 
@@ -360,11 +360,11 @@ namespace Solredex.CC.ContactsManagerControl
 
                if (result == 0)
                {
-                   this.localDelere(userID);
+                   this.LocalDelete(userID);
                }
             }
         }
-        private void localDelere(long userID)
+        private void LocalDelete(long userID)
         {
             UserInfoDAL userDAL = new UserInfoDAL(Application.Current.Properties["DataBasePath"] + "\\info.db");
             userDAL.Delete(userID);
@@ -396,12 +396,12 @@ namespace Solredex.CC.ContactsManagerControl
                     if (carteGroup.GroupID != group)
                         continue;
 
-                    carteGroup.FriedList.Clear();
+                    carteGroup.FriendList.Clear();
                     foreach (CarteInfoModel carte in userDAL.GetList())
                     {
                         AccountInfoModel account = P2PHelper.RetrieveObject(carte.Carte) as AccountInfoModel;
                         if (account.GroupID == group)
-                            carteGroup.FriedList.Add(account);
+                            carteGroup.FriendList.Add(account);
                     }
                     TreeViewInfoHelper.RefreshShowGroupName(carteGroup);
                 }
@@ -447,14 +447,14 @@ namespace Solredex.CC.ContactsManagerControl
 
         private void OnLine()
         {
-            AccountInfoModel dataSouce = this.DataContext as AccountInfoModel;
+            AccountInfoModel dataSource = this.DataContext as AccountInfoModel;
 
-            ImageBrush brush = dataSouce.Sex.Value ? (this.Resources["app_Avatar_WomenBrush"] as ImageBrush) : (this.Resources["app_Avatar_ManBrush"] as ImageBrush);
+            ImageBrush brush = dataSource.Sex.Value ? (this.Resources["app_Avatar_WomenBrush"] as ImageBrush) : (this.Resources["app_Avatar_ManBrush"] as ImageBrush);
 
             border_Avatar.Background = brush;
         }
 
-        private void Downline()
+        private void OffLine()
         {
             border_Avatar.Background = ImageConvert.SetImageGray32Float(border_Avatar.Background as ImageBrush);
         }

@@ -9,7 +9,7 @@ namespace Solredex.CC.AppStaticHelper
         /// </summary>
         public static void RefreshShowGroupName(CarteGroup group)
         {
-            group.ShowName = string.Format("{0} ({1})", group.GroupName, group.FriedList.Count);
+            group.ShowName = string.Format("{0} ({1})", group.GroupName, group.FriendList.Count);
         }
     }
 }

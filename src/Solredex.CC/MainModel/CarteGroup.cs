@@ -9,7 +9,7 @@ namespace Solredex.CC.MainModel
     {
         private string groupName;
         private string showName;
-        private ObservableCollection<AccountInfoModel> friedList = new ObservableCollection<AccountInfoModel>();
+        private ObservableCollection<AccountInfoModel> friendList = new ObservableCollection<AccountInfoModel>();
         private bool isExpanded;
 
         public long? GroupID { get; set; }
@@ -26,10 +26,10 @@ namespace Solredex.CC.MainModel
             set { SetProperty(ref showName, value); }
         }
 
-        public ObservableCollection<AccountInfoModel> FriedList
+        public ObservableCollection<AccountInfoModel> FriendList
         {
-            get { return friedList; }
-            set { SetProperty(ref friedList, value); }
+            get { return friendList; }
+            set { SetProperty(ref friendList, value); }
         }
 
         public bool IsExpanded
