@@ -135,7 +135,7 @@ namespace Solredex.CC.ContactsManagerControl
                     ms.Write(buffer, 0, 16);
                     request.GroupData = ms.ToArray();
                     byte[] sendbuffer = new byte[2048];
-                    int size = (int)request.Serialize(sendbuffer, 0);
+                    int size = request.Serialize(sendbuffer, 0);
                     //发送,添加发送队列
                     AppStaticData.AddSendList(new SendInfoModel() { ID = sequence, Sendbuffer = sendbuffer, Size = size, SendIp = AppStaticData.ServerIp });
                     TreeView_Edit.Items.Remove(m_CurrExpander);
@@ -161,7 +161,7 @@ namespace Solredex.CC.ContactsManagerControl
                     request.GroupCount = 1;
                     MemoryStream ms = new MemoryStream();
                     byte[] buffer = new byte[24];
-                    byte[] groupidbuffer = BitConverter.GetBytes(long.Parse(m_UpdateCarteGroup.Value.GroupID.ToString()));
+                    byte[] groupidbuffer = BitConverter.GetBytes(m_UpdateCarteGroup.Value.GroupID.Value);
                     Buffer.BlockCopy(groupidbuffer, 0, buffer, 0, groupidbuffer.Length);
                     ms.Write(buffer, 0, 8);
 
@@ -171,7 +171,7 @@ namespace Solredex.CC.ContactsManagerControl
                     ms.Write(buffer, 0, 16);
                     request.GroupData = ms.ToArray();
                     byte[] sendbuffer = new byte[2048];
-                    int size = (int)request.Serialize(sendbuffer, 0);
+                    int size = request.Serialize(sendbuffer, 0);
                     //发送,添加发送队列
                     AppStaticData.AddSendList(new SendInfoModel() { ID = sequence, Sendbuffer = sendbuffer, Size = size, SendIp = AppStaticData.ServerIp });
                     
@@ -310,7 +310,7 @@ namespace Solredex.CC.ContactsManagerControl
                                 ms.Write(buffer, 0, 16);
                                 request.GroupData = ms.ToArray();
                                 byte[] sendbuffer = new byte[2048];
-                                int size = (int)request.Serialize(sendbuffer, 0);
+                                int size = request.Serialize(sendbuffer, 0);
                                 //发送,添加发送队列
                                 AppStaticData.AddSendList(new SendInfoModel() { ID = sequence, Sendbuffer = sendbuffer, Size = size, SendIp = AppStaticData.ServerIp });
 
@@ -326,7 +326,6 @@ namespace Solredex.CC.ContactsManagerControl
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
             }
         }
 
@@ -508,7 +507,6 @@ namespace Solredex.CC.ContactsManagerControl
                     return;
                 }
                 TreeViewItem item = sender as TreeViewItem;
-                int? groupID = (int?)item.Tag;
                 foreach (AccountInfoModel friend in item.Items)
                 {
                     KeyValuePair<string, IMRequest> keyValue = AppStaticData.UnreadMessageList.Find(m => m.Key == friend.UserIdentity);
@@ -613,7 +611,6 @@ namespace Solredex.CC.ContactsManagerControl
             cardLayerWindow.ShowDelay();
             cardLayerWindow.SetUserInfo((byte[])contact.Tag);
             Point point = contact.TranslatePoint(new Point(0, 0), this);
-            double a = Application.Current.MainWindow.Width;
             cardLayerWindow.Top = PointToScreen(point).Y - 145;
             cardLayerWindow.Left = Application.Current.MainWindow.Left - cardLayerWindow.ActualWidth - 1;
         }

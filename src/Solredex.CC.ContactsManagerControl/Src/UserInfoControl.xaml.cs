@@ -146,7 +146,7 @@ namespace Solredex.CC.ContactsManagerControl
 
                                         byte[] buffer = new byte[2048];
 
-                                        int size = (int)activeState.Serialize(buffer, 0);
+                                        int size = activeState.Serialize(buffer, 0);
 
                                         AppStaticData.NetWorkServer.Send(buffer, size, AppStaticData.ServerIp);
                                     }
@@ -201,7 +201,6 @@ namespace Solredex.CC.ContactsManagerControl
 
             var point = border_Avatar.TranslatePoint(new Point(0, 0), this);
 
-            var myPointWidth = Application.Current.MainWindow.Width;
             layerWindow.Top = this.PointToScreen(point).Y - 70;
             layerWindow.Left = Application.Current.MainWindow.Left - layerWindow.ActualWidth - 1;
 
@@ -356,7 +355,7 @@ namespace Solredex.CC.ContactsManagerControl
                int result = service.DeleteFriend(
                     AppStaticData.CurrentUserInfo.AccountID.Value,
                     AppStaticData.CurrentUserInfo.Token,
-                    (long)userID);
+                    userID);
 
                if (result == 0)
                {
