@@ -190,7 +190,7 @@ namespace Solredex.CC.ContactsManagerControl
         #endregion
 
 
-        #region m_UserImg_MouseEnter m_UserImg_MouseLeave 
+        #region border_UserImg_MouseEnter border_UserImg_MouseLeave
 
         private void border_UserImg_MouseEnter(object sender, MouseEventArgs e)
         {
